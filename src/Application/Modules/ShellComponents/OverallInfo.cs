@@ -2,7 +2,7 @@ using System;
 
 using BelneLia.ZALRONIX.Infrastructure.Helpers;
 using BelneLia.ZALRONIX.Infrastructure.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using BelneLia.ZALRONIX.Interfaces;
 using System.Windows;
 

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using BelneLia.ZALRONIX.Interfaces;
 using Infragistics.Windows.Ribbon;
-using Microsoft.Practices.Unity;
+using Unity;
 using Xceed.Wpf.Toolkit;
 
 namespace BelneLia.ZALRONIX.Modules.ShellComponents.Ribbons

@@ -12,7 +12,7 @@ using BelneLia.Visualisation.CommonShell;
 using Infragistics.Windows.Controls;
 using Lassalle.WPF.Flow;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using SimulationEngine;
 using System;
 using System.Collections.Generic;

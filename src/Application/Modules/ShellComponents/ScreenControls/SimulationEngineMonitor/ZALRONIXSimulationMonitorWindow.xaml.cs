@@ -14,7 +14,7 @@ using BelneLia.ZALRONIX.Infrastructure.Interfaces;
 using BelneLia.ZALRONIX.Infrastructure.Windows;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using SimulationEngine;
 using Titan.Dal;
 using System.Diagnostics;
@@ -48,6 +48,52 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
         {
             EventID = ID;
             EventName = Name;
+        }
+    }
+    /// <summary>
+    /// Shows the progress of a run: each runner's lifecycle, the lifecycles completed, the results step, and a chart
+    /// of the utilised capacity after each lifecycle. The runners read its stop flag.
+    /// </summary>
+    public partial class ZALRONIXSimulationMonitorWindow : UserControl
+    {
+        private volatile bool _stopSimulation;
+
+        public ZALRONIXSimulationMonitorWindow()
+        {
+            InitializeComponent();
+        }
+
+        public bool STOP_SIMULATION
+        {
+            get { return _stopSimulation; }
+            set { _stopSimulation = value; }
+        }
+
+        /// <summary>The reset flag that the runners read, <see cref="DatabaseHelper.RESET_SIMULATION"/>.</summary>
+        public bool RESET_SIMULATION
+        {
+            get { return DatabaseHelper.RESET_SIMULATION; }
+            set { DatabaseHelper.RESET_SIMULATION = value; }
+        }
+
+        /// <summary>Whether the next chart point is the first of a run.</summary>
+        public bool FIRST_DATA { get; set; }
+
+        public void ClearChart()
+        {
+            xamlChart.Points.Clear();
+            xamlChartCanvas.Width = 1;
+        }
+
+        public void UpdateChart(double utilizedCapacity)
+        {
+            if (FIRST_DATA)
+            {
+                ClearChart();
+                FIRST_DATA = false;
+            }
+            xamlChart.Points.Add(new Point(xamlChart.Points.Count, 100 - utilizedCapacity));
+            xamlChartCanvas.Width = Math.Max(1, xamlChart.Points.Count - 1);
         }
     }
     /// <summary>

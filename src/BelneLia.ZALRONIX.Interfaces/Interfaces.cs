@@ -1,0 +1,12 @@
+namespace BelneLia.ZALRONIX.Interfaces
+{
+    /// <summary>The application's document: the view-model behind the ribbon and backstage commands.</summary>
+    public interface IAFRDocument
+    {
+    }
+
+    /// <summary>A results chart.</summary>
+    public interface IAFRChart
+    {
+    }
+}
