@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -82,6 +83,11 @@ namespace BelneLia.ZALRONIX.ShellHost
             document.ALAMarketCommand.Execute("homepage");
             shell.ScreenManager.ShowScreen(document.FrontPage.TheUI, ScreenLocation.Document, "aspenONE Exchange");
             document.CustomizeRibbonPostTabContent(shell.RibbonPostTabContent);
+            var caseFile = Environment.GetCommandLineArgs().Skip(1).FirstOrDefault(a => string.Equals(Path.GetExtension(a), ".zalronix", StringComparison.OrdinalIgnoreCase));
+            if (caseFile != null)
+            {
+                document.DoFileOpen(caseFile);
+            }
             application.Run();
         }
 

@@ -39,14 +39,26 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
         }
 
         private static readonly List<UnitDiagramInfo> _unitDiagram = new List<UnitDiagramInfo>();
-
-        static AddFlowHelper()
-        {
-            NotInReviewMode = true;
-        }
+        private static bool _notInReviewMode = true;
 
         public static ElementType ElementPlacementMode { get; set; }
-        public static bool NotInReviewMode { get; set; }
+
+        /// <summary>False in review mode, when the diagrams are locked; leaving review mode unlocks them.</summary>
+        public static bool NotInReviewMode
+        {
+            get { return _notInReviewMode; }
+            set
+            {
+                _notInReviewMode = value;
+                if (value)
+                {
+                    foreach (var diagram in Diagrams)
+                    {
+                        diagram.LockImage.Visibility = Visibility.Collapsed;
+                    }
+                }
+            }
+        }
         public static bool VALIDATION_FLAG { get; set; }
         public static ZALRONIXFlowDiagram FlowDiagram { get; private set; }
 
@@ -102,6 +114,12 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
             }
         }
 
+        /// <summary>The flow diagram and the unit diagrams of the open case.</summary>
+        internal static IEnumerable<ZALRONIXDiagram> Diagrams
+        {
+            get { return _unitDiagram.Select(i => (ZALRONIXDiagram)i.UnitDiagramObject).Concat(new ZALRONIXDiagram[] { FlowDiagram }).Where(d => d != null); }
+        }
+
         /// <summary>The diagram of the active flow or unit screen, or null.</summary>
         internal static ZALRONIXDiagram ActiveDiagram
         {
@@ -125,7 +143,7 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
             }
         }
 
-        /// <summary>Keeps a diagram for each unit of the case; with <paramref name="refresh"/> redraws them all.</summary>
+        /// <summary>Keeps a diagram for each unit of the case; with <paramref name="refresh"/> redraws all the diagrams.</summary>
         public static void GetUnitDiagram(bool refresh)
         {
             var units = DatabaseHelper.CurrentCaseObject.datUnits.ToList();
@@ -136,13 +154,9 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
             }
             if (refresh)
             {
-                foreach (var info in _unitDiagram)
+                foreach (var diagram in Diagrams)
                 {
-                    info.UnitDiagramObject.Rebuild();
-                }
-                if (FlowDiagram != null)
-                {
-                    FlowDiagram.Rebuild();
+                    diagram.Rebuild();
                 }
             }
         }
@@ -264,8 +278,7 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
 
         private static IEnumerable<Node> Nodes()
         {
-            var diagrams = AddFlowHelper.UnitDiagram.Select(i => (ZALRONIXDiagram)i.UnitDiagramObject).Concat(new ZALRONIXDiagram[] { AddFlowHelper.FlowDiagram });
-            return diagrams.Where(d => d != null).SelectMany(d => d.AddFlow.Items.OfType<Node>());
+            return AddFlowHelper.Diagrams.SelectMany(d => d.AddFlow.Items.OfType<Node>());
         }
 
         private static bool IsReady(object row)
