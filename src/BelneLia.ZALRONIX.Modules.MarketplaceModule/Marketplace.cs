@@ -236,7 +236,7 @@ namespace BelneLia.ZALRONIX.Modules.MarketplaceModule
         {
             var panel = new StackPanel { Orientation = Orientation.Horizontal };
             var text = new TextBox { Width = 160 };
-            var search = new Button { Content = "Search Exchange", IsDefault = false };
+            var search = new Button { Content = "Search Exchange" };
             search.Click += (s, e) => container.Resolve<IExchangeHost>().ActiveExchangeAndDoSearch(new StartContext { PurposeCodeName = "Search", PurposeDisplayName = text.Text });
             panel.Children.Add(text);
             panel.Children.Add(search);

@@ -11,17 +11,30 @@ namespace Titan.Dal
 
         public static datCase Load(string path)
         {
-            using (var stream = File.OpenRead(path))
+            return Read(File.ReadAllBytes(path));
+        }
+
+        public static void Save(datCase caseObject, string path)
+        {
+            File.WriteAllBytes(path, Write(caseObject));
+        }
+
+        /// <summary>The case that a case file's content holds.</summary>
+        public static datCase Read(byte[] content)
+        {
+            using (var stream = new MemoryStream(content))
             {
                 return (datCase)Serializer.ReadObject(stream);
             }
         }
 
-        public static void Save(datCase caseObject, string path)
+        /// <summary>The content of a case file holding the case.</summary>
+        public static byte[] Write(datCase caseObject)
         {
-            using (var stream = File.Create(path))
+            using (var stream = new MemoryStream())
             {
                 Serializer.WriteObject(stream, caseObject);
+                return stream.ToArray();
             }
         }
     }

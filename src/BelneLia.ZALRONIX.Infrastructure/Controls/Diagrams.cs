@@ -79,15 +79,7 @@ namespace BelneLia.ZALRONIX.Infrastructure.Controls
                 Paste(Clipboard[GetType()].Select(Clone));
                 Changed();
             }, o => Clipboard[GetType()].Count > 0);
-            var document = ContainerHelper.s_unityContainer.Resolve<IAFRDocument>() as ZALRONIXDocument;
-            AddFlow.ShowGrid = document.ShowGridLines;
-            document.PropertyChanged += (s, e) =>
-            {
-                if (e.PropertyName == "ShowGridLines")
-                {
-                    AddFlow.ShowGrid = document.ShowGridLines;
-                }
-            };
+            AddFlow.ShowGrid = ((ZALRONIXDocument)ContainerHelper.s_unityContainer.Resolve<IAFRDocument>()).ShowGridLines;
         }
 
         public AddFlow AddFlow { get; private set; }

@@ -42,11 +42,11 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
         /// <summary>Entities that the objective stack names and the case lacks, as <see cref="DoesEntityExist"/> found them.</summary>
         public static List<string> MissingEntities { get; private set; }
 
-        public static void Open(datCase caseObject, string path)
+        public static void Open(string path)
         {
-            CurrentCaseObject = caseObject;
-            FidPathShared = path;
             _savedFile = File.ReadAllBytes(path);
+            CurrentCaseObject = CaseFile.Read(_savedFile);
+            FidPathShared = path;
             HasChanges = false;
             MissingEntities.Clear();
             Directory.CreateDirectory(DBLocalTempDir);
@@ -63,10 +63,11 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
         /// <summary>Writes the case to its file; with <paramref name="acceptChanges"/> the changes count as saved.</summary>
         public static void SaveChanges(bool acceptChanges)
         {
-            CaseFile.Save(CurrentCaseObject, FidPathShared);
+            var content = CaseFile.Write(CurrentCaseObject);
+            File.WriteAllBytes(FidPathShared, content);
             if (acceptChanges)
             {
-                _savedFile = File.ReadAllBytes(FidPathShared);
+                _savedFile = content;
             }
             HasChanges = !acceptChanges;
         }
@@ -199,7 +200,7 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
         {
             try
             {
-                DatabaseHelper.Open(CaseFile.Load(path), path);
+                DatabaseHelper.Open(path);
                 return true;
             }
             catch (Exception ex)

@@ -57,6 +57,17 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                 }
                 AddFlowHelper.ClearDiagrams();
             });
+            var document = (ZALRONIXDocument)_container.Resolve<IAFRDocument>();
+            document.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "ShowGridLines")
+                {
+                    foreach (var diagram in AddFlowHelper.Diagrams)
+                    {
+                        diagram.AddFlow.ShowGrid = document.ShowGridLines;
+                    }
+                }
+            };
         }
     }
 }
