@@ -39,7 +39,3 @@ namespace Titan.Dal
         }
     }
 }
-
-namespace Titan.Domain
-{
-}

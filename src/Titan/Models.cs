@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Objects.DataClasses;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace Titan.Dal.Models
 {
@@ -35,16 +36,19 @@ namespace Titan.Dal.Models
         public List<datObjective> datObjectives { get; set; }
         public List<outTracer> datTracers { get; set; }
 
+        [IgnoreDataMember]
         public EntityCollection<datUnit> datUnits
         {
             get { return _datUnits ?? (_datUnits = new EntityCollection<datUnit>()); }
         }
 
+        [IgnoreDataMember]
         public EntityCollection<datPipe> datPipes
         {
             get { return _datPipes ?? (_datPipes = new EntityCollection<datPipe>()); }
         }
 
+        [IgnoreDataMember]
         public EntityCollection<datSparePool> datSparePools
         {
             get { return _datSparePools ?? (_datSparePools = new EntityCollection<datSparePool>()); }

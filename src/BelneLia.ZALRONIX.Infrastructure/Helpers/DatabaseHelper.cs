@@ -63,6 +63,12 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
         /// <summary>Writes the case to its file; with <paramref name="acceptChanges"/> the changes count as saved.</summary>
         public static void SaveChanges(bool acceptChanges)
         {
+            if (!acceptChanges && BackStageHelper.IsFileReadOnly(FidPathShared))
+            {
+                // a read-only file keeps the changes in the case until they are saved elsewhere
+                HasChanges = true;
+                return;
+            }
             var content = CaseFile.Write(CurrentCaseObject);
             File.WriteAllBytes(FidPathShared, content);
             if (acceptChanges)
@@ -75,12 +81,20 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
         /// <summary>Puts the case file back as it was last saved.</summary>
         public static void DiscardChanges()
         {
-            File.WriteAllBytes(FidPathShared, _savedFile);
+            if (!BackStageHelper.IsFileReadOnly(FidPathShared))
+            {
+                File.WriteAllBytes(FidPathShared, _savedFile);
+            }
             HasChanges = false;
         }
 
+        /// <summary>Saves the case to a new file, leaving the old one as it was last saved.</summary>
         public static void SaveAs(string path)
         {
+            if (HasChanges)
+            {
+                DiscardChanges();
+            }
             FidPathShared = path;
             SaveChanges(true);
         }

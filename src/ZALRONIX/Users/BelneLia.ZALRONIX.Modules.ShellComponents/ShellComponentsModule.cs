@@ -55,9 +55,11 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                 {
                     window.CloseScreen(screen);
                 }
+                AddFlowHelper.NotInReviewMode = true;
                 AddFlowHelper.ClearDiagrams();
             });
             var document = (ZALRONIXDocument)_container.Resolve<IAFRDocument>();
+            document.ShowGridLines = bool.Parse(ModGeneral.MiscSettings.Root.Element("ShowGridLines").Value);
             document.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == "ShowGridLines")
