@@ -1,10 +1,16 @@
+using System;
+using System.Collections;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using BelneLia.Visualisation.CommonShell;
 using BelneLia.ZALRONIX.Infrastructure.Controls;
+using BelneLia.ZALRONIX.Infrastructure.Helpers;
 using BelneLia.ZALRONIX.Infrastructure.Windows;
 using BelneLia.ZALRONIX.Interfaces;
 using BelneLia.ZALRONIX.Modules.ShellComponents;
+using Unity;
 
 namespace BelneLia.ZALRONIX.Modules.Navigation.Screens
 {
@@ -58,7 +64,8 @@ namespace BelneLia.ZALRONIX.Modules.Navigation.Screens
 
     /// <summary>
     /// A window screen, made for any window type with its subject's resize mode: the simulation monitor and the
-    /// simulation objectives have their own content.
+    /// simulation objectives have their own content, the unit report its chart, and the other types a grid of the
+    /// open case's rows.
     /// </summary>
     public class ZALRONIXWindowScreen : ScreenContentControl
     {
@@ -66,13 +73,38 @@ namespace BelneLia.ZALRONIX.Modules.Navigation.Screens
 
         public ZALRONIXWindowScreen(ZALRONIXWindowScreenSubject subject)
         {
-            if (subject.WindowType == ZALRONIXWindowType.SimulationMonitor)
+            var caseObject = DatabaseHelper.CurrentCaseObject;
+            switch (subject.WindowType)
             {
-                Content = new ZALRONIXSimulationMonitorWindow();
-            }
-            else if (subject.WindowType == ZALRONIXWindowType.SimulationControl)
-            {
-                Content = new ZALRONIXSimulationControlWindow();
+                case ZALRONIXWindowType.SimulationMonitor:
+                    Content = new ZALRONIXSimulationMonitorWindow();
+                    break;
+                case ZALRONIXWindowType.SimulationControl:
+                    Content = new ZALRONIXSimulationControlWindow();
+                    break;
+                case ZALRONIXWindowType.UnitCapacity:
+                    var capacities = EditableGrid(caseObject.datUnits.ToList(), "Name", "Capacity");
+                    capacities.Columns[0].IsReadOnly = true;
+                    Content = capacities;
+                    break;
+                case ZALRONIXWindowType.UnitActive:
+                    Content = ReadOnlyGrid(from u in caseObject.datUnits from n in u.Nodes where n.ComponentID.HasValue select new { Unit = u.Name, Event = DatabaseHelper.GetComponentByID(n.ComponentID.Value).Tag, n.Active });
+                    break;
+                case ZALRONIXWindowType.RunParameters:
+                    Content = EditableGrid(new[] { caseObject.datSystem }, "R1", "R3", "R4", "LifeCycles", "MissionTime", "Timeslices");
+                    break;
+                case ZALRONIXWindowType.Review:
+                    Content = ReadOnlyGrid(DatabaseHelper.GetTracerByCaseID().Select(t => new { t.LifeCycle, t.Time, Event = DatabaseHelper.GetComponentByID(t.ComponentID).Tag, Kind = t.Event }));
+                    break;
+                case ZALRONIXWindowType.UnitShutdownsSlowdowns:
+                    Content = ReadOnlyGrid(from u in caseObject.datUnits from d in u.outUnitDatas select new { Unit = u.Name, d.LifeCycle, d.Availability, d.UtilizedCapacity });
+                    break;
+                case ZALRONIXWindowType.UnitReport:
+                    ShowChart(new ZALRONIXUnitResultChart(caseObject.datUnits));
+                    break;
+                case ZALRONIXWindowType.ResultsGrid:
+                    Content = ReadOnlyGrid(subject.ResultChartType.Rows);
+                    break;
             }
             Loaded += (s, e) =>
             {
@@ -82,6 +114,39 @@ namespace BelneLia.ZALRONIX.Modules.Navigation.Screens
                     window.ResizeMode = subject.ResizeMode;
                 }
             };
+        }
+
+        /// <summary>Shows the chart as the results screen's selection, until the screen closes.</summary>
+        private void ShowChart(ZALRONIXUnitResultChart chart)
+        {
+            Content = chart;
+            var document = (ZALRONIXDocument)ContainerHelper.s_unityContainer.Resolve<IAFRDocument>();
+            ResultsHelper.SelectedChart = chart;
+            ResultsHelper.SELECTION_IS_CHART = true;
+            document.IsResultScreenActive = true;
+            Closing += (s, e) =>
+            {
+                ResultsHelper.SelectedChart = null;
+                ResultsHelper.SELECTION_IS_CHART = false;
+                document.IsResultScreenActive = false;
+            };
+        }
+
+        private static DataGrid ReadOnlyGrid(IEnumerable rows)
+        {
+            return new DataGrid { ItemsSource = rows, IsReadOnly = true };
+        }
+
+        /// <summary>A grid of the case's rows with the given columns, saving the case after each edited row.</summary>
+        private static DataGrid EditableGrid(IEnumerable rows, params string[] columns)
+        {
+            var grid = new DataGrid { ItemsSource = rows, AutoGenerateColumns = false, CanUserAddRows = false, CanUserDeleteRows = false };
+            foreach (var column in columns)
+            {
+                grid.Columns.Add(new DataGridTextColumn { Header = column, Binding = new Binding(column) });
+            }
+            grid.RowEditEnding += (s, e) => grid.Dispatcher.BeginInvoke(new Action(() => DatabaseHelper.SaveChanges(false)));
+            return grid;
         }
     }
 
