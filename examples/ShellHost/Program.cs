@@ -8,6 +8,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using BelneLia.HtmlHelp.HelpIntegration;
 using BelneLia.Visualisation.CommonShell;
+using BelneLia.ZALRONIX.Infrastructure.Helpers;
 using BelneLia.ZALRONIX.Interfaces;
 using BelneLia.ZALRONIX.Modules.ShellComponents;
 using BelneLia.ZALRONIX.Modules.ShellComponents.Ribbons;
@@ -57,9 +58,6 @@ namespace BelneLia.ZALRONIX.ShellHost
                 var item = new MenuItem { Header = property.Name.Replace("Command", string.Empty), Command = (ICommand)property.GetValue(document, null) };
                 switch (property.Name)
                 {
-                    case "ALAMarketCommand":
-                        item.CommandParameter = "homepage";
-                        break;
                     case "ReviewCommand":
                         item.SetBinding(MenuItem.CommandParameterProperty, "IsReviewToggled");
                         break;
@@ -76,6 +74,17 @@ namespace BelneLia.ZALRONIX.ShellHost
                 }
                 commands.Items.Add(item);
             }
+            var recentFiles = new MenuItem { Header = "_Recent Files" };
+            recentFiles.Click += (s, e) =>
+            {
+                shell.CloseScreens(x => x.ScreenFactoryKey == "RecentFiles");
+                shell.ScreenManager.ShowScreen(new ScreenContentControl { Content = document.GetRecentModelsContent(), ScreenFactoryKey = "RecentFiles" }, ScreenLocation.Document, "Recent Files");
+            };
+            commands.Items.Add(recentFiles);
+            var keyRoutines = new MenuItem { Header = "Open _Key Routines Project" };
+            keyRoutines.Click += (s, e) => document.OpenVSTAIDE();
+            commands.SubmenuOpened += (s, e) => keyRoutines.IsEnabled = BackStageHelper.IsFileOpen;
+            commands.Items.Add(keyRoutines);
             shell.Menu.Items.Add(commands);
             shell.Closing += (s, e) => e.Cancel = !document.DoExit();
 

@@ -93,11 +93,9 @@ namespace BelneLia.ZALRONIX.Modules.MarketplaceModule
 
         public MarketplaceLauncher(ZALRONIXInfoCommunicator communicator, OpenFileCallback openFile)
         {
-            Communicator = communicator;
             _openFile = openFile;
         }
 
-        public ZALRONIXInfoCommunicator Communicator { get; private set; }
         public IUnityContainer Container { get; set; }
         public IEventAggregator EventAggregator { get; set; }
 
@@ -263,14 +261,9 @@ namespace BelneLia.ZALRONIX.Modules.MarketplaceModule
             return panel;
         }
 
-        /// <summary>Shows the marketplace in the target screen, or opens the marketplace screen under the pane name.</summary>
+        /// <summary>Opens the marketplace screen under the pane name.</summary>
         public static void ShowMarketplaceControl(IEventAggregator eventAggregator, IUnityContainer container, MarketplaceLauncher launcher, ZALRONIXInfoCommunicator communicator, string paneName, ScreenContentControl targetInstance)
         {
-            if (targetInstance != null)
-            {
-                targetInstance.Content = ((MarketPlaceControl)container.Resolve<IMarketPlaceControl>()).Load(communicator);
-                return;
-            }
             eventAggregator.GetEvent<ShowScreenEvent>().Publish(new ShowScreenEventArgs { ScreenFactoryKey = MarketplaceScreenFactoryKey, ScreenSubject = communicator, PaneName = paneName, InitialLocation = ScreenLocation.Document, ReuseExisting = ShowScreenReuseOptions.ReuseExisting });
         }
     }

@@ -200,11 +200,9 @@ namespace BelneLia.Visualisation.CommonShell
             root.Children.Add(statusBar);
             root.Children.Add(ContentHost);
             Content = root;
-            ContentHost.Documents.SelectionChanged += (s, e) =>
-            {
-                var tab = ContentHost.Documents.SelectedItem as TabItem;
-                _activeScreen = tab == null ? null : tab.Content as ScreenContentControl;
-            };
+            // the active screen is the one last activated: a floating screen's window, or the document area
+            ContentHost.Documents.SelectionChanged += (s, e) => _activeScreen = SelectedDocumentScreen;
+            ContentHost.Documents.PreviewMouseDown += (s, e) => _activeScreen = SelectedDocumentScreen;
             eventAggregator.GetEvent<ShowScreenEvent>().Subscribe(ShowScreen);
         }
 
@@ -225,6 +223,15 @@ namespace BelneLia.Visualisation.CommonShell
         public ScreenContentControl ActiveScreen
         {
             get { return _activeScreen; }
+        }
+
+        private ScreenContentControl SelectedDocumentScreen
+        {
+            get
+            {
+                var tab = ContentHost.Documents.SelectedItem as TabItem;
+                return tab == null ? null : tab.Content as ScreenContentControl;
+            }
         }
 
         public ScreenContentControl FindScreen(Func<ScreenContentControl, bool> predicate)
@@ -270,7 +277,7 @@ namespace BelneLia.Visualisation.CommonShell
             _screens.Remove(screen);
             if (_activeScreen == screen)
             {
-                _activeScreen = null;
+                _activeScreen = SelectedDocumentScreen;
             }
         }
 
@@ -318,6 +325,10 @@ namespace BelneLia.Visualisation.CommonShell
                     {
                         toolWindow.Content = null;
                         _screens.Remove(screen);
+                        if (_activeScreen == screen)
+                        {
+                            _activeScreen = SelectedDocumentScreen;
+                        }
                     }
                 };
                 toolWindow.Show();

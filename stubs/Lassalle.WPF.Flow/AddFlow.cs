@@ -76,8 +76,6 @@ namespace Lassalle.WPF.Flow
 
         public Link(Node org, Node dst)
         {
-            Org = org;
-            Dst = dst;
             _line.X1 = org.Center.X;
             _line.Y1 = org.Center.Y;
             _line.X2 = dst.Center.X;
@@ -86,8 +84,6 @@ namespace Lassalle.WPF.Flow
             Refresh();
         }
 
-        public Node Org { get; private set; }
-        public Node Dst { get; private set; }
         public override FrameworkElement Visual { get { return _line; } }
 
         protected override void Refresh()
@@ -148,17 +144,6 @@ namespace Lassalle.WPF.Flow
             var link = new Link(org, dst) { Tag = tag };
             Add(link);
             return link;
-        }
-
-        /// <summary>Removes the item, and with a node the links that touch it.</summary>
-        public void RemoveItem(Item item)
-        {
-            foreach (var link in Items.OfType<Link>().Where(l => l.Org == item || l.Dst == item).ToList())
-            {
-                RemoveItem(link);
-            }
-            Items.Remove(item);
-            Children.Remove(item.Visual);
         }
 
         public void Clear()

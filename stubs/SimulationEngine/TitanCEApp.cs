@@ -53,8 +53,6 @@ namespace SimulationEngine
         private static readonly object ProjectLock = new object();
         private bool _ideShown;
 
-        public string ProjectPath { get; private set; }
-
         public void CreateProject(string projectPath, bool isVsta)
         {
             lock (ProjectLock)
@@ -64,7 +62,6 @@ namespace SimulationEngine
                 {
                     File.WriteAllText(projectPath, string.Format("<Project>\n  <ItemGroup>\n    <Compile Include=\"*.{0};TitanEvents\\*.{0}\" />\n  </ItemGroup>\n</Project>\n", isVsta ? "cs" : "vb"));
                 }
-                ProjectPath = projectPath;
             }
         }
 
@@ -74,10 +71,7 @@ namespace SimulationEngine
             var eventPath = Path.Combine(projectFolder, "TitanEvents", eventName + (isVsta ? ".cs" : ".vb"));
             lock (ProjectLock)
             {
-                if (!Directory.Exists(Path.Combine(projectFolder, "TitanEvents")))
-                {
-                    throw new DirectoryNotFoundException("No script project at " + projectFolder);
-                }
+                Directory.CreateDirectory(Path.Combine(projectFolder, "TitanEvents"));
                 File.Copy(constantsPath, Path.Combine(projectFolder, Path.GetFileName(constantsPath)), true);
                 if (!File.Exists(eventPath))
                 {
@@ -85,7 +79,6 @@ namespace SimulationEngine
                         ? string.Format("public static class {0}\n{{\n    public static void Run()\n    {{\n    }}\n}}\n", eventName)
                         : string.Format("Public Module {0}\n    Public Sub Run()\n    End Sub\nEnd Module\n", eventName));
                 }
-                ProjectPath = Directory.GetFiles(projectFolder, isVsta ? "*.csproj" : "*.vbproj").FirstOrDefault();
             }
             if (_ideShown)
             {
@@ -93,9 +86,10 @@ namespace SimulationEngine
             }
         }
 
+        /// <summary>Closes the project: the routines loaded from now on are not opened for editing until <see cref="ShowIde"/>.</summary>
         public void CloseProject()
         {
-            ProjectPath = null;
+            _ideShown = false;
         }
 
         /// <summary>Opens the routines that are loaded from now on for editing.</summary>

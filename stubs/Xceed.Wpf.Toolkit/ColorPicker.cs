@@ -1,8 +1,9 @@
 // Stand-in for the Xceed WPF toolkit's colour picker, which no package registry serves:
-// a drop-down of named colours, with only the members the module uses.
+// a drop-down of named colours, the standard ones first, with only the members the module uses.
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.xceed.com/wpf/xaml/toolkit", "Xceed.Wpf.Toolkit")]
@@ -35,6 +36,7 @@ namespace Xceed.Wpf.Toolkit
     {
         private static readonly string[] StandardColorNames = { "Transparent", "White", "Black", "Red", "Green", "Blue", "Yellow", "Cyan", "Magenta", "Orange", "Purple", "Gray" };
         private ObservableCollection<ColorItem> _availableColors;
+        private ObservableCollection<ColorItem> _standardColors;
 
         public ColorPicker()
         {
@@ -49,11 +51,25 @@ namespace Xceed.Wpf.Toolkit
             set
             {
                 _availableColors = value;
-                ItemsSource = value;
+                ShowColors();
             }
         }
 
-        public ObservableCollection<ColorItem> StandardColors { get; set; }
+        public ObservableCollection<ColorItem> StandardColors
+        {
+            get { return _standardColors; }
+            set
+            {
+                _standardColors = value;
+                ShowColors();
+            }
+        }
+
+        /// <summary>The drop-down shows the standard colours first, then the available ones.</summary>
+        private void ShowColors()
+        {
+            ItemsSource = new CompositeCollection { new CollectionContainer { Collection = _standardColors }, new CollectionContainer { Collection = _availableColors } };
+        }
 
         private static System.Drawing.Color ToDrawingColor(System.Windows.Media.Color color)
         {

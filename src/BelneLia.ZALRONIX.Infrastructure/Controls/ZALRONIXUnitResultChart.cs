@@ -20,7 +20,7 @@ namespace BelneLia.ZALRONIX.Infrastructure.Controls
     /// <summary>The unit report's chart: a bar for each unit's mean availability over the last run's lifecycles.</summary>
     public class ZALRONIXUnitResultChart : FrameworkElement, IAFRChart
     {
-        private const double Margin = 30;
+        private const double PlotMargin = 30;
         private readonly List<UnitResultRow> _rows;
 
         public ZALRONIXUnitResultChart(IEnumerable<datUnit> units)
@@ -44,16 +44,16 @@ namespace BelneLia.ZALRONIX.Infrastructure.Controls
         {
             // a white ground, so that the copied picture is not transparent
             drawingContext.DrawRectangle(Brushes.White, null, new Rect(RenderSize));
-            var height = ActualHeight - 2 * Margin;
-            var barWidth = (ActualWidth - 2 * Margin) / System.Math.Max(1, _rows.Count);
+            var height = ActualHeight - 2 * PlotMargin;
+            var barWidth = (ActualWidth - 2 * PlotMargin) / System.Math.Max(1, _rows.Count);
             for (int i = 0; i < _rows.Count; i++)
             {
-                var left = Margin + i * barWidth;
+                var left = PlotMargin + i * barWidth;
                 var barHeight = height * _rows[i].MeanAvailability;
-                drawingContext.DrawRectangle(Brushes.SteelBlue, null, new Rect(left + barWidth * 0.1, Margin + height - barHeight, barWidth * 0.8, barHeight));
+                drawingContext.DrawRectangle(Brushes.SteelBlue, null, new Rect(left + barWidth * 0.1, PlotMargin + height - barHeight, barWidth * 0.8, barHeight));
                 var label = new FormattedText(string.Format(CultureInfo.CurrentCulture, "{0} ({1:P1})", _rows[i].Unit, _rows[i].MeanAvailability), CultureInfo.CurrentCulture,
                     FlowDirection.LeftToRight, new Typeface("Segoe UI"), 11, Brushes.Black, VisualTreeHelper.GetDpi(this).PixelsPerDip) { MaxTextWidth = barWidth };
-                drawingContext.DrawText(label, new Point(left, Margin + height + 4));
+                drawingContext.DrawText(label, new Point(left, PlotMargin + height + 4));
             }
         }
     }

@@ -178,16 +178,20 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
             }
             var settings = Helpers.PrintHelper.PageSettings;
             var dialog = new System.Windows.Controls.PrintDialog();
+            // the page settings are in hundredths of an inch, the print ticket and the page in 96ths
             dialog.PrintTicket.PageOrientation = settings.Landscape ? PageOrientation.Landscape : PageOrientation.Portrait;
+            dialog.PrintTicket.PageMediaSize = new PageMediaSize(settings.PaperSize.Width * 0.96, settings.PaperSize.Height * 0.96);
             if (dialog.ShowDialog() != true)
             {
                 return;
             }
+            var margins = settings.Margins;
+            var area = new Rect(margins.Left * 0.96, margins.Top * 0.96, dialog.PrintableAreaWidth - (margins.Left + margins.Right) * 0.96, dialog.PrintableAreaHeight - (margins.Top + margins.Bottom) * 0.96);
             var page = new DrawingVisual();
             using (var context = page.RenderOpen())
             {
-                // margins are in hundredths of an inch, the page in 96ths
-                context.DrawRectangle(new VisualBrush(diagram.AddFlow), null, new Rect(settings.Margins.Left * 0.96, settings.Margins.Top * 0.96, diagram.AddFlow.ActualWidth, diagram.AddFlow.ActualHeight));
+                // the whole diagram, scaled to fit within the margins
+                context.DrawRectangle(new VisualBrush(diagram.AddFlow) { Stretch = Stretch.Uniform, AlignmentX = AlignmentX.Left, AlignmentY = AlignmentY.Top }, null, area);
             }
             dialog.PrintVisual(page, SystemEnvironment.ProductName);
         }
