@@ -274,11 +274,7 @@ namespace BelneLia.Visualisation.CommonShell
                 return;
             }
             Detach(screen);
-            _screens.Remove(screen);
-            if (_activeScreen == screen)
-            {
-                _activeScreen = SelectedDocumentScreen;
-            }
+            Forget(screen);
         }
 
         public void MoveScreen(ScreenContentControl screen, ScreenLocation location)
@@ -324,16 +320,22 @@ namespace BelneLia.Visualisation.CommonShell
                     if (toolWindow.Content == screen)
                     {
                         toolWindow.Content = null;
-                        _screens.Remove(screen);
-                        if (_activeScreen == screen)
-                        {
-                            _activeScreen = SelectedDocumentScreen;
-                        }
+                        Forget(screen);
                     }
                 };
                 toolWindow.Show();
             }
             _activeScreen = screen;
+        }
+
+        /// <summary>Drops a closed screen; when it was the active one, the selected document tab's screen becomes active.</summary>
+        private void Forget(ScreenContentControl screen)
+        {
+            _screens.Remove(screen);
+            if (_activeScreen == screen)
+            {
+                _activeScreen = SelectedDocumentScreen;
+            }
         }
 
         private void Detach(ScreenContentControl screen)

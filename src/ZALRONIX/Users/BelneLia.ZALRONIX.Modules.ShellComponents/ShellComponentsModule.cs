@@ -59,7 +59,6 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                 AddFlowHelper.ClearDiagrams();
             });
             var document = (ZALRONIXDocument)_container.Resolve<IAFRDocument>();
-            document.ShowGridLines = bool.Parse(ModGeneral.MiscSettings.Root.Element("ShowGridLines").Value);
             document.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == "ShowGridLines")

@@ -135,7 +135,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
 
         #endregion
 
-        private bool _showGridLines = true;
+        private bool _showGridLines = bool.Parse(ModGeneral.MiscSettings.Root.Element("ShowGridLines").Value);
         protected void OnPropertyChanged(string name)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
