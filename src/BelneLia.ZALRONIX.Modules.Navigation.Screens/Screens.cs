@@ -64,8 +64,8 @@ namespace BelneLia.ZALRONIX.Modules.Navigation.Screens
 
     /// <summary>
     /// A window screen, made for any window type with its subject's resize mode: the simulation monitor and the
-    /// simulation objectives have their own content, the unit report its chart, and the other types a grid of the
-    /// open case's rows.
+    /// simulation objectives have their own content, the unit report its chart, the message panel a grid of its
+    /// lines, and the other types a grid of the open case's rows.
     /// </summary>
     public class ZALRONIXWindowScreen : ScreenContentControl
     {
@@ -98,6 +98,9 @@ namespace BelneLia.ZALRONIX.Modules.Navigation.Screens
                     break;
                 case ZALRONIXWindowType.UnitShutdownsSlowdowns:
                     Content = ReadOnlyGrid(from u in caseObject.datUnits from d in u.outUnitDatas select new { Unit = u.Name, d.LifeCycle, d.Availability, d.UtilizedCapacity });
+                    break;
+                case ZALRONIXWindowType.MessagePanel:
+                    Content = ReadOnlyGrid(ZALRONIXMessagePanel.Messages);
                     break;
                 case ZALRONIXWindowType.UnitReport:
                     ShowChart(new ZALRONIXUnitResultChart(caseObject.datUnits));

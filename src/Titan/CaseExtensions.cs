@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -15,9 +17,16 @@ namespace Titan.Domain.Extensions
         {
             var code = new StringBuilder();
             code.AppendLine(isVsta ? "public static class UserConstants\n{" : "Public Module UserConstants");
+            // Visual Basic names ignore letter case; a name already taken gets the event's ID
+            var names = new HashSet<string>(isVsta ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase);
             foreach (var c in caseObject.datComponents.Where(c => c.CaseNumber == 0))
             {
                 var name = new string(c.Tag.Select(ch => char.IsLetterOrDigit(ch) ? ch : '_').ToArray());
+                if (!names.Add(name))
+                {
+                    name += "_" + c.ComponentID;
+                    names.Add(name);
+                }
                 code.AppendLine(string.Format(isVsta ? "    public const long {0} = {1};" : "    Public Const {0} As Long = {1}", "Event_" + name, c.ComponentID));
             }
             code.AppendLine(isVsta ? "}" : "End Module");

@@ -91,6 +91,8 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
         /// <summary>Saves the case to a new file, leaving the old one as it was last saved.</summary>
         public static void SaveAs(string path)
         {
+            // a new file that cannot be written leaves the old one and its changes as they are
+            File.WriteAllBytes(path, CaseFile.Write(CurrentCaseObject));
             if (HasChanges)
             {
                 DiscardChanges();
@@ -245,25 +247,27 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
 
         public static bool FileSaveAs()
         {
-            var dialog = new System.Windows.Forms.SaveFileDialog
+            using (var dialog = new System.Windows.Forms.SaveFileDialog
             {
                 Filter = BelneLia.ZALRONIX.Resources.Localization.Infrastructure.lbl_FileFilter,
                 DefaultExt = ".zalronix",
                 FileName = Path.GetFileName(DatabaseHelper.FidPathShared)
-            };
-            if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+            })
             {
-                return false;
-            }
-            try
-            {
-                DatabaseHelper.SaveAs(dialog.FileName);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                ExceptionHelper.Log(ex, SystemEnvironment.ProductName, "BackStageHelper::FileSaveAs", true);
-                return false;
+                if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                {
+                    return false;
+                }
+                try
+                {
+                    DatabaseHelper.SaveAs(dialog.FileName);
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHelper.Log(ex, SystemEnvironment.ProductName, "BackStageHelper::FileSaveAs", true);
+                    return false;
+                }
             }
         }
 

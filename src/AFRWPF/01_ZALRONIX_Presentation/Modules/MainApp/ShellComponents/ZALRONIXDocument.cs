@@ -884,7 +884,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                     var item = new RecentItem()
                     {
                         FilePath = filepath,
-                        FileModifiedTime = fi.LastAccessTime,
+                        FileModifiedTime = fi.LastWriteTime,
                         // Set the file image here
                         FileImage = ConversionHelper.IconToBitmapSource(Resources.Properties.Resources.AspenZALRONIX) as BitmapImage
                     };

@@ -245,6 +245,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                 {
                     if (mProgressWindow.STOP_SIMULATION)
                     {
+                        Globals.TitanCeApp.NewRunner.CloseProject();
                         Globals.TitanCeApp.ExitTitan();
                         return;
                     }
@@ -262,6 +263,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                     {
                         e.Cancel = true;
                         mRunner.ReportProgress(0);
+                        Globals.TitanCeApp.NewRunner.CloseProject();
                         Globals.TitanCeApp.ExitTitan();
                         return;
                     }
@@ -276,6 +278,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                     {
                         e.Cancel = true;
                         mRunner.ReportProgress(0);
+                        Globals.TitanCeApp.NewRunner.CloseProject();
                         Globals.TitanCeApp.ExitTitan();
                         return;
                     }
@@ -288,7 +291,10 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
             }
             catch (Exception ex)
             {
+                Globals.TitanCeApp.NewRunner.CloseProject();
+                Globals.TitanCeApp.ExitTitan();
                 MessageBox.Show(string.Format("Failure in ZALRONIXDocument::WorkerDoWork: {0}", ex.Message));
+                throw;
             }
         } //END WorkerDoWork
 
@@ -351,6 +357,11 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                             }
                         }
                     }
+                    else
+                    {
+                        ModGeneral.StatusMessageType = ModGeneral.StatusMessageTypeInfo.Hazard;
+                        ModGeneral.UpdateStatusMessage("  Simulation Failed  ");
+                    }
                 }
             }
             catch (Exception err)
@@ -359,7 +370,11 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
             }
             finally
             {
-                (ZALRONIXDoc as ZALRONIXDocument).IsSimulationRunning = false;
+                // the run goes on until its last runner has ended, unless it was reset or failed
+                if (e.Cancelled || e.Error != null || mProgressItems.Count == 0)
+                {
+                    (ZALRONIXDoc as ZALRONIXDocument).IsSimulationRunning = false;
+                }
                 Application.Current.Dispatcher.BeginInvoke(new Action(CommandManager.InvalidateRequerySuggested));
             }
         } //END WorkerComplete
@@ -376,7 +391,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
             {
                 OverallInfo.CompletedLifecycle();
                 mProgressWindow.xamlOverallProgress.Value = OverallInfo.OverallPercent;
-                mProgressWindow.UpdateChart(UC);
+                mProgressWindow.UpdateChart((double)e.UserState);
             }
         } //END WorkerProgress
 
@@ -403,17 +418,29 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
             mProgressWindow.xamlResultsProgress.Value = 0;
             var ZALRONIXDoc = ContainerHelper.s_unityContainer.Resolve<IAFRDocument>();
             TimeSpan tspan = DateTime.Now - (ZALRONIXDoc as ZALRONIXDocument).RunTime;
-            ModGeneral.StatusMessageType = ModGeneral.StatusMessageTypeInfo.Ready;
-            ModGeneral.UpdateStatusMessage(
-                "  Results Available. Total Simulation Time (HH:MM:SS) " + tspan.Hours.ToString("D2") + ":" +
-                tspan.Minutes.ToString("D2") + ":" + tspan.Seconds.ToString("D2") + "  ");
-            DatabaseHelper.CurrentCaseObject.LastRunTime = "Simulation Run";
             var eventAggregator = ModGeneral._unityContainer.Resolve<IEventAggregator>();
-            eventAggregator.GetEvent<MessagePanelEvent>().Publish(new MessagePanelEventArgs()
+            if (e.Error != null)
             {
-                MessageToAdd = "Results Available. Total Simulation Time (HH:MM:SS) " + tspan.Hours.ToString("D2") + ":" +
-                tspan.Minutes.ToString("D2") + ":" + tspan.Seconds.ToString("D2")
-            });
+                ModGeneral.StatusMessageType = ModGeneral.StatusMessageTypeInfo.Hazard;
+                ModGeneral.UpdateStatusMessage("  Results Writing Failed  ");
+                eventAggregator.GetEvent<MessagePanelEvent>().Publish(new MessagePanelEventArgs()
+                {
+                    MessageToAdd = "Results Writing Failed: " + e.Error.Message
+                });
+            }
+            else
+            {
+                ModGeneral.StatusMessageType = ModGeneral.StatusMessageTypeInfo.Ready;
+                ModGeneral.UpdateStatusMessage(
+                    "  Results Available. Total Simulation Time (HH:MM:SS) " + ((int)tspan.TotalHours).ToString("D2") + ":" +
+                    tspan.Minutes.ToString("D2") + ":" + tspan.Seconds.ToString("D2") + "  ");
+                DatabaseHelper.CurrentCaseObject.LastRunTime = "Simulation Run";
+                eventAggregator.GetEvent<MessagePanelEvent>().Publish(new MessagePanelEventArgs()
+                {
+                    MessageToAdd = "Results Available. Total Simulation Time (HH:MM:SS) " + ((int)tspan.TotalHours).ToString("D2") + ":" +
+                    tspan.Minutes.ToString("D2") + ":" + tspan.Seconds.ToString("D2")
+                });
+            }
             (ZALRONIXDoc as ZALRONIXDocument).IsWritingResults = false;
             AddFlowHelper.InitializeAddFlowVMs(AddFlowHelper.AddFlowVMType.UnitDiagram);
             AddFlowHelper.GetUnitDiagram(true);
