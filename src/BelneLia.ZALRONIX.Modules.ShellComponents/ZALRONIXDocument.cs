@@ -261,10 +261,9 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
 
             // Implement the altered actions on the product
             // Override open action here, which is used in the IStartUsingDialog
-            var recentList = (IRecentList)IStartUsingDialog;
             IStartUsingDialog.NewFileAction = new Action(DoNewFileFromIStartUsing);
             IStartUsingDialog.OpenOtherFileAction = new Action(DoOpenFileFromIStartUsing);
-            recentList.DefaultOpenAction = new Action<RecentItem>(delegate (RecentItem file)
+            IStartUsingDialog.DefaultOpenAction = new Action<RecentItem>(delegate (RecentItem file)
             {
                 DoFileOpen(file.FilePath);         // Implement solution to open the file.
                 IStartUsingDialog.TheUI.Visibility = Visibility.Collapsed;  // IMPORTANT - collapse the Start Using Hyperlink dialog.
@@ -319,10 +318,8 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
         private ScreenContentControl GetMarketPlaceDisplay()
         {
             // Activate existing Marketplace screen
-            var performanceScreen = ((CommonShellWindow)_productCommunication.MainWindow).FindScreen(x =>
+            return ((CommonShellWindow)_productCommunication.MainWindow).FindScreen(x =>
                { return string.Equals(x.ScreenFactoryKey, ShellHelper.MarketplaceScreenFactoryKey, StringComparison.InvariantCultureIgnoreCase); });
-
-            return performanceScreen;
         }
 
         private void ShowMarketplaceScreenWithContextType(Contenttypes contextType, bool activeScreen = true, ShowScreenReuseOptions? reuseExistingOption = null)
@@ -1218,8 +1215,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
         }
         public ObservableCollection<string> GetEvents()
         {
-            ObservableCollection<string> EventList = new ObservableCollection<string>(DatabaseHelper.CurrentCaseObject.datComponents.Where(c => c.CaseNumber == 0).Select(x => string.Format("{0} - {1}", x.ComponentID, x.Tag)));
-            return EventList;
+            return new ObservableCollection<string>(DatabaseHelper.CurrentCaseObject.datComponents.Where(c => c.CaseNumber == 0).Select(x => string.Format("{0} - {1}", x.ComponentID, x.Tag)));
         }
         public void UpdateCurrentEvent(string CurrentEvent = "")
         {
@@ -1762,8 +1758,8 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                     {
                         NumberOfProcessors = ProcessorPeak;
                     }
-                    LCStart = int.Parse((DatabaseHelper.CurrentCaseObject.datSystem.R3 ?? 1).ToString());
-                    LCEnd = int.Parse((DatabaseHelper.CurrentCaseObject.datSystem.R4 ?? 1).ToString());
+                    LCStart = DatabaseHelper.CurrentCaseObject.datSystem.R3 ?? 1;
+                    LCEnd = DatabaseHelper.CurrentCaseObject.datSystem.R4 ?? 1;
                     StartDate = DatabaseHelper.CurrentCaseObject.datSystem.R1 ?? DateTime.Now;
                     StartSimulationRun(StartDate, LCStart, LCEnd, NumberOfProcessors);                
                 }

@@ -33,10 +33,9 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents.Ribbons
         }
         private ObservableCollection<EventInfo> GetEvents()
         {
-            var events = new ObservableCollection<EventInfo>(from c in DatabaseHelper.CurrentCaseObject.datComponents
+            return new ObservableCollection<EventInfo>(from c in DatabaseHelper.CurrentCaseObject.datComponents
                     where c.CaseNumber == 0
                     select new EventInfo() {Name = string.Format("{0} - {1}", c.ComponentID, c.Tag), Id = c.ComponentID});
-            return events;
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
