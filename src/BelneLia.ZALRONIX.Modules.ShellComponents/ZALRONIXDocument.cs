@@ -811,12 +811,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
         }
         private void ExecuteHelpAboutCommand(object arg)
         {         
-            string strCopyRight = "\t\tAspen Fidelis Reliability";
-            string strVer = "V10";
-            string strBuildNo = "36.0.0.1019";
-            string strCopyRightYearStart = "2008";
-            string strCopyRightYearEnd = "2016"; 
-            AspenHelpAbout.ShowAboutDialog(strCopyRight, strVer, strBuildNo, strCopyRightYearStart, strCopyRightYearEnd);
+            AspenHelpAbout.ShowAboutDialog("\t\tAspen Fidelis Reliability", ZALRONIXVersionInfo.VisibleVersionName, ZALRONIXVersionInfo.FileVersion, ZALRONIXVersionInfo.CopyrightFrom.ToString(), ZALRONIXVersionInfo.CopyrightTo.ToString());
         }
 
         public IRecentList GetRecentModelsContent()
@@ -2697,7 +2692,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                 {
                     fileName = "<No Document>";
                 }
-                Application.Current.MainWindow.Title = String.Format("{0} - {1} {2} - aspenONE", fileName, "Aspen Fidelis Reliability", "V10");
+                Application.Current.MainWindow.Title = String.Format("{0} - {1} {2} - aspenONE", fileName, "Aspen Fidelis Reliability", ZALRONIXVersionInfo.VisibleVersionName);
             }
         }
           
