@@ -30,7 +30,7 @@ namespace BelneLia.ZALRONIX.Modules.MarketplaceModule
             public StartContext NewContext { get; private set; }
         }
 
-        public delegate void ContextChangedEventHander(object sender, ContextChangedExtArgs e);
+        public delegate void ContextChangedEventHandler(object sender, ContextChangedExtArgs e);
 
         private StartContext _searchStartingContext;
 
@@ -39,7 +39,7 @@ namespace BelneLia.ZALRONIX.Modules.MarketplaceModule
             _searchStartingContext = context;
         }
 
-        public event ContextChangedEventHander OnContextChanged;
+        public event ContextChangedEventHandler OnContextChanged;
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>Raised to have the marketplace screen load its content again.</summary>

@@ -54,7 +54,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
 
         #region public functions
         /// <summary>
-        /// Incremts the lifecyle counter and keeps the completed count accurate.  Also obtains a lock to avoid concurrent updates.
+        /// Increments the lifecycle counter and keeps the completed count accurate.  Also obtains a lock to avoid concurrent updates.
         /// </summary>
         public static void CompletedLifecycle()
         {

@@ -167,7 +167,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                     _productCommunication.ProductDisplayVersion = SystemEnvironment.VisibleVersionName;
                     _productCommunication.ProductInternalVersion = SystemEnvironment.FileVersion.Split(new char[] { '.' })[0];
                     _productCommunication.HelpFilePath = UriHtmlHelpSite;
-                    _productCommunication.OnContextChanged += new ZALRONIXInfoCommunicator.ContextChangedEventHander(_ProductCommunication_OnContextChanged);
+                    _productCommunication.OnContextChanged += new ZALRONIXInfoCommunicator.ContextChangedEventHandler(_ProductCommunication_OnContextChanged);
                     _productCommunication.UICulture = CurCulture.Name;
                 }
                 _productCommunication.SearchStartingContext = startContext;
@@ -281,7 +281,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                 var shellApp = _unityContainer.Resolve<IShellApplication>();
                 _productCommunication.MainWindow = shellApp.ActiveWindow as CommonShellWindow;
                 _productCommunication.HelpFilePath = UriHtmlHelpSite;
-                _productCommunication.OnContextChanged += new ZALRONIXInfoCommunicator.ContextChangedEventHander(_ProductCommunication_OnContextChanged);
+                _productCommunication.OnContextChanged += new ZALRONIXInfoCommunicator.ContextChangedEventHandler(_ProductCommunication_OnContextChanged);
             }
 
             var CurCulture = Thread.CurrentThread.CurrentUICulture;
@@ -714,7 +714,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
         }
         private void ExecutePrintCommand(object arg)
         {
-            AddFlowHelper.PrintHelper();
+            AddFlowHelper.PrintDiagram();
         }
         private bool CanExecutePrintCommand(object arg)
         {
@@ -827,7 +827,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
                 _productCommunication.ProductDisplayVersion = SystemEnvironment.VisibleVersionName;
                 _productCommunication.ProductInternalVersion = SystemEnvironment.FileVersion.Split(new char[] { '.' })[0];
                 _productCommunication.HelpFilePath = UriHtmlHelpSite;
-                _productCommunication.OnContextChanged += new ZALRONIXInfoCommunicator.ContextChangedEventHander(_ProductCommunication_OnContextChanged);
+                _productCommunication.OnContextChanged += new ZALRONIXInfoCommunicator.ContextChangedEventHandler(_ProductCommunication_OnContextChanged);
                 _productCommunication.UICulture = CurCulture.Name;
                 _productCommunication.SearchStartingContext = startContext;
             }
@@ -1114,7 +1114,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
             }
             catch (Exception ex)
             {
-                ExceptionHelper.Log(ex, "Aspen Fidelis Reliability", "ZALRONIXDocument::CreateTankCommand", false);
+                ExceptionHelper.Log(ex, "Aspen Fidelis Reliability", "ZALRONIXDocument::CreateNewTankCommand", false);
             }
         }
         private bool CanCreateTankCommand(object arg)
@@ -1383,7 +1383,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
             }
             catch (Exception ex)
             {
-                ExceptionHelper.Log(ex, "Aspen Fidelis Reliability", "ZALRONIXDocument::ExecuteOverrideCapacitiesCommandCommand", false);
+                ExceptionHelper.Log(ex, "Aspen Fidelis Reliability", "ZALRONIXDocument::ExecuteOverrideCapacitiesCommand", false);
             }
         }
         private bool CanExecuteOverrideCapacitiesCommand(object arg)
@@ -1806,7 +1806,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
             }
             ZALRONIXSimulationMonitorWindow monitorWindow = SimulationMonitorWindow.Content as ZALRONIXSimulationMonitorWindow;
             monitorWindow.xamlRunnerProgressList.ItemsSource = RunnerItems;
-            monitorWindow.STOP_SIMULATION = false; // reset the stop siumulation flag, in case the Monitor window is shown it can be reset
+            monitorWindow.STOP_SIMULATION = false; // reset the stop simulation flag, in case the Monitor window is shown it can be reset
             monitorWindow.RESET_SIMULATION = false;
             monitorWindow.xamlOverallProgress.Value = 0.0;
             monitorWindow.xamlResultsProgress.Value = 0.0;
@@ -2003,10 +2003,10 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
 
                     if (window != null)
                     {                       
-                        var performanceScreen = window.FindScreen(x => { return x.ScreenSubject is ZALRONIXWindowScreenSubject && ((ZALRONIXWindowScreenSubject)x.ScreenSubject).WindowType == ZALRONIXWindowType.Review; });
-                        if (performanceScreen != null)
+                        var reviewScreen = window.FindScreen(x => { return x.ScreenSubject is ZALRONIXWindowScreenSubject && ((ZALRONIXWindowScreenSubject)x.ScreenSubject).WindowType == ZALRONIXWindowType.Review; });
+                        if (reviewScreen != null)
                         {
-                            window.CloseScreen(performanceScreen);
+                            window.CloseScreen(reviewScreen);
                         }
                     }
                 }

@@ -158,7 +158,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
         private int LCCounter;
 
         /// <summary>
-        /// Inializes the class with the runner identification and with the path of the local temporary directory.
+        /// Initializes the class with the runner identification and with the path of the local temporary directory.
         /// Also creates the background worker to start the simulation run.
         /// </summary>
         /// <param name="RunnerID"></param>
@@ -301,7 +301,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
         /// <summary>
         /// The Complete event handler of the background worker
         /// </summary>
-        private void WorkerComplete(object sendeer, RunWorkerCompletedEventArgs e)
+        private void WorkerComplete(object sender, RunWorkerCompletedEventArgs e)
         {
             var ZALRONIXDoc = ContainerHelper.s_unityContainer.Resolve<IAFRDocument>();
             try
@@ -412,7 +412,7 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
             mProgressWindow.xamlResultsProgress.Value = e.ProgressPercentage;
         } //END ResultsProgress
 
-        private void ResultsComplete(object sendeer, RunWorkerCompletedEventArgs e)
+        private void ResultsComplete(object sender, RunWorkerCompletedEventArgs e)
         {
             mProgressWindow.xamlOverallProgress.Value = 0;
             mProgressWindow.xamlResultsProgress.Value = 0;

@@ -169,14 +169,14 @@ namespace BelneLia.ZALRONIX.Infrastructure.Helpers
         }
 
         /// <summary>Prints the active flow or unit diagram with the page settings.</summary>
-        public static void PrintHelper()
+        public static void PrintDiagram()
         {
             var diagram = ActiveDiagram;
             if (diagram == null)
             {
                 return;
             }
-            var settings = Helpers.PrintHelper.PageSettings;
+            var settings = PrintHelper.PageSettings;
             var dialog = new System.Windows.Controls.PrintDialog();
             // the page settings are in hundredths of an inch, the print ticket and the page in 96ths
             dialog.PrintTicket.PageOrientation = settings.Landscape ? PageOrientation.Landscape : PageOrientation.Portrait;
