@@ -430,15 +430,14 @@ namespace BelneLia.ZALRONIX.Modules.ShellComponents
             }
             else
             {
+                string resultsAvailable = "Results Available. Total Simulation Time (HH:MM:SS) " + ((int)tspan.TotalHours).ToString("D2") + ":" +
+                    tspan.Minutes.ToString("D2") + ":" + tspan.Seconds.ToString("D2");
                 ModGeneral.StatusMessageType = ModGeneral.StatusMessageTypeInfo.Ready;
-                ModGeneral.UpdateStatusMessage(
-                    "  Results Available. Total Simulation Time (HH:MM:SS) " + ((int)tspan.TotalHours).ToString("D2") + ":" +
-                    tspan.Minutes.ToString("D2") + ":" + tspan.Seconds.ToString("D2") + "  ");
+                ModGeneral.UpdateStatusMessage("  " + resultsAvailable + "  ");
                 DatabaseHelper.CurrentCaseObject.LastRunTime = "Simulation Run";
                 eventAggregator.GetEvent<MessagePanelEvent>().Publish(new MessagePanelEventArgs()
                 {
-                    MessageToAdd = "Results Available. Total Simulation Time (HH:MM:SS) " + ((int)tspan.TotalHours).ToString("D2") + ":" +
-                    tspan.Minutes.ToString("D2") + ":" + tspan.Seconds.ToString("D2")
+                    MessageToAdd = resultsAvailable
                 });
             }
             (ZALRONIXDoc as ZALRONIXDocument).IsWritingResults = false;
